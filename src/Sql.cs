@@ -11,8 +11,8 @@ namespace BullionCoinCounter
     /// </summary>
     static class Sql
     {
-        private const string dbSystem = "Data\\System.db";
-        private const string dbUser = "Data\\User.db";
+        private const string dbSystem = "Data/System.db";
+        private const string dbUser = "Data/User.db";
         private const string dbUserAlias = "USERDB";
         private const string dbSystem_Password = "<db-password>";
         private const string dbUser_Password = "<db-password>";

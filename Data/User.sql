@@ -1,0 +1,1 @@
+CREATE TABLE BullionCounter (CoinID INTEGER PRIMARY KEY, Amount INTEGER);
