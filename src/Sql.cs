@@ -20,8 +20,8 @@ namespace BullionCoinCounter
         private const string bullionCoins = "BullionCoins";
         private const string metalPrice = "MetalPrice";
 
-        public static SQLiteConnection sqlSystem = new SQLiteConnection(string.Format("Data Source={0}", dbSystem, dbSystem_Password));
-        public static SQLiteConnection sqlUser = new SQLiteConnection(string.Format("Data Source={0}", dbUser, dbUser_Password));
+        public static SQLiteConnection sqlSystem = new SQLiteConnection(string.Format("Data Source={0};Password={1}", dbSystem, dbSystem_Password));
+        public static SQLiteConnection sqlUser = new SQLiteConnection(string.Format("Data Source={0};Password={1}", dbUser, dbUser_Password));
 
         /// <summary>
         /// This reads from the user database only. On failure a message is shown, and the dataset
@@ -166,10 +166,11 @@ namespace BullionCoinCounter
             // The user database is attached to the system connection under the USERDB alias so
             // that one query can join the tables in both files. An attachment lasts only while the
             // connection is open, so it is made again on every call after the previous Close.
-            string strAttach = string.Format("ATTACH '{0}' AS {1}", dbUser, dbUserAlias, dbUser_Password);
+            string strAttach = string.Format("ATTACH '{0}' AS {1} KEY @password", dbUser, dbUserAlias);
             using (SQLiteCommand cmd = new SQLiteCommand(strAttach))
             {
                 cmd.Connection = sqlSystem;
+                cmd.Parameters.AddWithValue("@password", dbUser_Password);
                 sqlSystem.Open();
                 try
                 {
@@ -248,10 +249,11 @@ namespace BullionCoinCounter
         /// </summary>
         public static System.Data.DataSet GetDataSet(string strCommand)
         {
-            string strAttach = string.Format("ATTACH '{0}' AS {1}", dbUser, dbUserAlias, dbUser_Password);
+            string strAttach = string.Format("ATTACH '{0}' AS {1} KEY @password", dbUser, dbUserAlias);
             using (SQLiteCommand cmdattach = new SQLiteCommand(strAttach))
             {
                 cmdattach.Connection = sqlSystem;
+                cmdattach.Parameters.AddWithValue("@password", dbUser_Password);
                 sqlSystem.Open();
                 try
                 {

@@ -8,8 +8,8 @@ namespace BullionCoinCounter.Tests
 
     /// <summary>
     /// Each test runs in a new folder, made the working directory, whose Data/System.db and
-    /// Data/User.db are made from the project's own schema. Sql shares static connections, so the
-    /// tests run one at a time.
+    /// Data/User.db are made from the project's own schema and keyed with the password that Sql
+    /// opens them with. Sql shares static connections, so the tests run one at a time.
     /// </summary>
     public class SqlTests : IDisposable
     {
@@ -23,7 +23,7 @@ namespace BullionCoinCounter.Tests
             Environment.CurrentDirectory = strFolder;
             foreach (string strName in new[] { "System", "User" })
             {
-                Execute("Data/" + strName + ".db", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", strName + ".sql")));
+                Execute("Data/" + strName + ".db" + password, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", strName + ".sql")));
             }
         }
 
@@ -51,14 +51,14 @@ namespace BullionCoinCounter.Tests
             Sql.UpdateAmount(1, 3);
             Sql.UpdateAmount(1, 5);
 
-            Assert.Equal(1L, Execute("Data/User.db", "SELECT COUNT(*) FROM BullionCounter"));
-            Assert.Equal(5L, Execute("Data/User.db", "SELECT Amount FROM BullionCounter WHERE CoinID = 1"));
+            Assert.Equal(1L, Execute("Data/User.db" + password, "SELECT COUNT(*) FROM BullionCounter"));
+            Assert.Equal(5L, Execute("Data/User.db" + password, "SELECT Amount FROM BullionCounter WHERE CoinID = 1"));
         }
 
         [Fact]
         public void GetDataSetCoinsReadsTheUserDatabase()
         {
-            Execute("Data/User.db", "INSERT INTO BullionCounter (CoinID, Amount) VALUES (2, 7)");
+            Execute("Data/User.db" + password, "INSERT INTO BullionCounter (CoinID, Amount) VALUES (2, 7)");
 
             DataTable table = Sql.GetDataSetCoins("SELECT CoinID, Amount FROM BullionCounter").Tables[0];
 
@@ -69,7 +69,7 @@ namespace BullionCoinCounter.Tests
         [Fact]
         public void GetDataSetJoinsTheCatalogueWithTheUserHoldings()
         {
-            Execute("Data/User.db", "INSERT INTO BullionCounter (CoinID, Amount) VALUES (3, 4)");
+            Execute("Data/User.db" + password, "INSERT INTO BullionCounter (CoinID, Amount) VALUES (3, 4)");
 
             DataTable table = Sql.GetDataSet("SELECT a.Metal, b.Amount FROM BullionCoins a INNER JOIN USERDB.BullionCounter b ON a.ID = b.CoinID").Tables[0];
 
@@ -91,7 +91,7 @@ namespace BullionCoinCounter.Tests
         [Fact]
         public void GetMetalPriceTakesTheNewestPriceAboveZero()
         {
-            Execute("Data/System.db", "INSERT INTO MetalPrice (Date, Gold) VALUES ('2026-10-01', 2500), ('2026-11-01', 2600), ('2026-12-01', 0)");
+            Execute("Data/System.db" + password, "INSERT INTO MetalPrice (Date, Gold) VALUES ('2026-10-01', 2500), ('2026-11-01', 2600), ('2026-12-01', 0)");
 
             Assert.Equal(2600.0, Sql.GetMetalPrice("Gold"));
             Assert.Equal(0.0, Sql.GetMetalPrice("Silver"));
@@ -100,40 +100,40 @@ namespace BullionCoinCounter.Tests
         [Fact]
         public void GetTotalAmountSumsAmountTimesContentForOneMetal()
         {
-            Execute("Data/User.db", "INSERT INTO BullionCounter (CoinID, Amount) VALUES (1, 3), (2, 2), (3, 10)");
+            Execute("Data/User.db" + password, "INSERT INTO BullionCounter (CoinID, Amount) VALUES (1, 3), (2, 2), (3, 10)");
 
             Assert.Equal(4.0, Sql.GetTotalAmount("Gold"));
             Assert.Equal(0.0, Sql.GetTotalAmount("Platinum"));
         }
 
         [Fact]
-        public void AddPasswordKeysBothFiles()
+        public void AddPasswordKeysBothFilesForSqlToOpen()
         {
-            Sql.AddPassword();
-
-            Assert.Throws<SQLiteException>(() => Execute("Data/System.db", "SELECT COUNT(*) FROM sqlite_master"));
-            Assert.Throws<SQLiteException>(() => Execute("Data/User.db", "SELECT COUNT(*) FROM sqlite_master"));
-            Assert.Equal(2L, Execute("Data/System.db" + password, "SELECT COUNT(*) FROM sqlite_master"));
-            Assert.Equal(1L, Execute("Data/User.db" + password, "SELECT COUNT(*) FROM sqlite_master"));
-        }
-
-        [Fact]
-        public void RemovePasswordTakesTheKeyOffBothFiles()
-        {
+            Sql.RemovePassword();
             SQLiteConnection sqlSystem = Sql.sqlSystem;
             SQLiteConnection sqlUser = Sql.sqlUser;
-            Sql.AddPassword();
-            Sql.sqlSystem = new SQLiteConnection("Data Source=Data/System.db" + password);
-            Sql.sqlUser = new SQLiteConnection("Data Source=Data/User.db" + password);
+            Sql.sqlSystem = new SQLiteConnection("Data Source=Data/System.db");
+            Sql.sqlUser = new SQLiteConnection("Data Source=Data/User.db");
             try
             {
-                Sql.RemovePassword();
+                Sql.AddPassword();
             }
             finally
             {
                 Sql.sqlSystem = sqlSystem;
                 Sql.sqlUser = sqlUser;
             }
+
+            Assert.Throws<SQLiteException>(() => Execute("Data/System.db", "SELECT COUNT(*) FROM sqlite_master"));
+            Assert.Throws<SQLiteException>(() => Execute("Data/User.db", "SELECT COUNT(*) FROM sqlite_master"));
+            Sql.UpdateAmount(1, 3);
+            Assert.Equal(3.0, Sql.GetTotalAmount("Gold"));
+        }
+
+        [Fact]
+        public void RemovePasswordTakesTheKeyOffBothFiles()
+        {
+            Sql.RemovePassword();
 
             Assert.Equal(2L, Execute("Data/System.db", "SELECT COUNT(*) FROM sqlite_master"));
             Assert.Equal(1L, Execute("Data/User.db", "SELECT COUNT(*) FROM sqlite_master"));
