@@ -79,12 +79,24 @@ namespace BullionCoinCounter
         public static void AddPassword()
         {
             sqlSystem.Open();
-            sqlSystem.ChangePassword(dbSystem_Password);
-            sqlSystem.Close();
+            try
+            {
+                sqlSystem.ChangePassword(dbSystem_Password);
+            }
+            finally
+            {
+                sqlSystem.Close();
+            }
 
             sqlUser.Open();
-            sqlUser.ChangePassword(dbUser_Password);
-            sqlUser.Close();
+            try
+            {
+                sqlUser.ChangePassword(dbUser_Password);
+            }
+            finally
+            {
+                sqlUser.Close();
+            }
         }
 
         /// <summary>
@@ -93,12 +105,24 @@ namespace BullionCoinCounter
         public static void RemovePassword()
         {
             sqlSystem.Open();
-            sqlSystem.ChangePassword("");
-            sqlSystem.Close();
+            try
+            {
+                sqlSystem.ChangePassword("");
+            }
+            finally
+            {
+                sqlSystem.Close();
+            }
 
             sqlUser.Open();
-            sqlUser.ChangePassword("");
-            sqlUser.Close();
+            try
+            {
+                sqlUser.ChangePassword("");
+            }
+            finally
+            {
+                sqlUser.Close();
+            }
         }
 
         /// <summary>
