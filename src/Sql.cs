@@ -220,12 +220,13 @@ namespace BullionCoinCounter
             double dTotal = 0.0;
             try
             {
-                // With no matching rows, SUM yields NULL. The conversion then throws, the empty
-                // catch swallows it, and the method returns 0.0.
-                dTotal = Convert.ToDouble(cmd1.ExecuteScalar());
+                // With no matching rows, SUM yields NULL, and the method returns 0.0.
+                object oTotal = cmd1.ExecuteScalar();
+                dTotal = oTotal == DBNull.Value ? 0.0 : Convert.ToDouble(oTotal);
             }
             catch (Exception e)
             {
+                MessageBox.Show(string.Format("An error occurred, {0}.", cmd1.CommandText));
             }
             finally
             {
