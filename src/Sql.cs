@@ -252,6 +252,11 @@ namespace BullionCoinCounter
                 int nIndex = 0;
                 while (reader.Read())
                 {
+                    // COUNT(distinct) skips NULL, so a NULL value takes no place in the array.
+                    if (reader["value"] == DBNull.Value)
+                    {
+                        continue;
+                    }
                     strValue[nIndex] = Convert.ToString(reader["value"]);
                     nIndex++;
                 }
