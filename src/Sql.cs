@@ -138,7 +138,7 @@ namespace BullionCoinCounter
         /// The column name is inserted into the query as text, so it must name a column of
         /// BullionCoins.
         /// </summary>
-        public static int GetReordCount(string strVariable)
+        public static int GetRecordCount(string strVariable)
         {
             sqlSystem.Open();
             SQLiteCommand cmd = sqlSystem.CreateCommand();
@@ -240,7 +240,7 @@ namespace BullionCoinCounter
         {
             // The array is sized from the distinct count before the values are read, and both
             // queries run against the same column of BullionCoins.
-            int nCount = GetReordCount(strVariable);
+            int nCount = GetRecordCount(strVariable);
             string[] strValue = new string[nCount];
 
             sqlSystem.Open();

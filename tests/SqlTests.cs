@@ -79,11 +79,11 @@ namespace BullionCoinCounter.Tests
         }
 
         [Fact]
-        public void GetSimpleRecordsReturnsEachDistinctValueThatGetReordCountCounts()
+        public void GetSimpleRecordsReturnsEachDistinctValueThatGetRecordCountCounts()
         {
             string[] strMetals = Sql.GetSimpleRecords("Metal");
 
-            Assert.Equal(4, Sql.GetReordCount("Metal"));
+            Assert.Equal(4, Sql.GetRecordCount("Metal"));
             Array.Sort(strMetals);
             Assert.Equal(new[] { "Gold", "Palladium", "Platinum", "Silver" }, strMetals);
         }
