@@ -27,7 +27,7 @@ namespace BullionCoinCounter
         /// This reads from the user database only. On failure a message is shown, and the dataset
         /// is still returned, possibly empty.
         /// </summary>
-        public static System.Data.DataSet GetDataSetCoins(string strCommand)
+        public static DataSet GetDataSetCoins(string strCommand)
         {
             sqlUser.Open();
             DataSet dataset = new DataSet();
@@ -63,7 +63,7 @@ namespace BullionCoinCounter
             }
             catch (Exception e)
             {
-                MessageBox.Show(string.Format("Update amount failed."));
+                MessageBox.Show("Update amount failed.");
             }
             finally
             {
@@ -150,7 +150,7 @@ namespace BullionCoinCounter
             }
             catch (Exception e)
             {
-                MessageBox.Show(string.Format("An error occurred, getting record count."));        
+                MessageBox.Show("An error occurred, getting record count.");        
             }
             finally
             {
@@ -277,7 +277,7 @@ namespace BullionCoinCounter
         /// The command text may refer to user tables through the USERDB alias, because the user
         /// database is attached first.
         /// </summary>
-        public static System.Data.DataSet GetDataSet(string strCommand)
+        public static DataSet GetDataSet(string strCommand)
         {
             string strAttach = string.Format("ATTACH '{0}' AS {1} KEY @password", dbUser, dbUserAlias);
             using (SQLiteCommand cmdattach = new SQLiteCommand(strAttach))
